@@ -37,7 +37,8 @@ namespace TaxfreeCommutingCostCalculationTool
 
     ~ExcelOperation()
     {
-      System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ExcelApp);
+      if (System.Runtime.InteropServices.Marshal.IsComObject(this.m_ExcelApp))
+        System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ExcelApp);
     }
 
     private int getSheetIndex(string sheetName, Workbook workbook)
@@ -52,6 +53,115 @@ namespace TaxfreeCommutingCostCalculationTool
         index++;
       }
       return -1;
+    }
+
+    /// <summary>
+    /// 賃金台帳からExcelに出力したファイル（明細項目別の集計表（行：従業員、列：支給単位））を読み込む
+    /// </summary>
+    /// <param name="inputFilePath">入力ファイルのパス</param>
+    public ErrorInfo Read(string inputFilePath)
+    {
+      var errorInfo = new ErrorInfo();
+      var 従業員リスト = new List<従業員情報>();
+      Workbook workbook = null;
+
+      try
+      {
+        workbook = this.m_ExcelApp.Workbooks.Open(inputFilePath);
+
+        for (int 明細項目番号 = 0; 明細項目番号 < this._明細項目リスト.Length; ++明細項目番号)
+        {
+          int sheetIndex = this.getSheetIndex(this._明細項目リスト[明細項目番号], workbook);
+          if (sheetIndex < 0 || !this.Read明細項目((Worksheet)workbook.Sheets[sheetIndex], 明細項目番号, 従業員リスト))
+          {
+            errorInfo.errorTypeVal = ErrorInfo.errorType.ERROR;
+            errorInfo.errorMsg = this.fileInputErrorMsg;
+            break;
+          }
+        }
+      }
+      catch (System.Runtime.InteropServices.COMException)
+      {
+        errorInfo.errorTypeVal = ErrorInfo.errorType.ERROR;
+        errorInfo.errorMsg = this.fileInputErrorMsg;
+      }
+
+      if (workbook != null)
+      {
+        workbook.Close(false
+                     , Type.Missing
+                     , Type.Missing
+                     );
+      }
+
+      this.m_data = 従業員リスト.ToArray();
+
+      return errorInfo;
+    }
+
+    /// <summary>
+    /// 明細項目1つ分のシートを読み込む
+    /// </summary>
+    /// <param name="worksheet">明細項目のシート</param>
+    /// <param name="明細項目番号">_明細項目リストでの番号</param>
+    /// <param name="従業員リスト">読み込んだ従業員。初めての従業員は追加する</param>
+    /// <returns>金額のセルが数値でなければfalse</returns>
+    private bool Read明細項目(Worksheet worksheet, int 明細項目番号, List<従業員情報> 従業員リスト)
+    {
+      //1行目の見出しから支給単位の列を調べる
+      this.m_支給単位.Clear();
+      for (int column = this.支給項目以外の項目数 + 1; ; ++column)
+      {
+        string 支給単位名 = Convert.ToString(((Range)worksheet.Cells[1, column]).Value);
+        if (string.IsNullOrEmpty(支給単位名))
+          break;
+
+        if (Array.IndexOf(this.m_支給単位リスト, 支給単位名) >= 0)
+          this.m_支給単位[支給単位名] = column;
+      }
+
+      //2行目から従業員コードが空の行の手前までが従業員
+      for (int row = 2; ; ++row)
+      {
+        string 従業員コード = Convert.ToString(((Range)worksheet.Cells[row, 1]).Value);
+        if (string.IsNullOrEmpty(従業員コード))
+          return true;
+
+        int 従業員番号 = 従業員リスト.FindIndex(tmp => tmp.従業員コード == 従業員コード);
+        if (従業員番号 < 0)
+        {
+          従業員情報 新しい従業員 = new 従業員情報();
+          新しい従業員.従業員コード = 従業員コード;
+          新しい従業員.従業員氏名 = Convert.ToString(((Range)worksheet.Cells[row, 2]).Value);
+          新しい従業員.支給単位データ = new 支給単位情報[this.m_支給単位リスト.Length];
+          従業員リスト.Add(新しい従業員);
+          従業員番号 = 従業員リスト.Count - 1;
+        }
+
+        支給単位情報[] 支給単位データ = 従業員リスト[従業員番号].支給単位データ;
+        for (int 支給単位番号 = 0; 支給単位番号 < this.m_支給単位リスト.Length; ++支給単位番号)
+        {
+          int column;
+          if (!this.m_支給単位.TryGetValue(this.m_支給単位リスト[支給単位番号], out column))
+            continue;
+
+          object value = ((Range)worksheet.Cells[row, column]).Value;
+          if (value == null)
+            continue;
+          if (!(value is double))
+            return false;
+
+          long 金額 = (long)(double)value;
+          switch (明細項目番号)
+          {
+            case 0: 支給単位データ[支給単位番号].非課税通勤費 = 金額; break;
+            case 1: 支給単位データ[支給単位番号].課税通勤費 = 金額; break;
+            case 2: 支給単位データ[支給単位番号].現物非課税通勤費 = 金額; break;
+            case 3: 支給単位データ[支給単位番号].現物課税通勤費 = 金額; break;
+          }
+          支給単位データ[支給単位番号].bDataExit = true;
+        }
+      }
     }
 
     public void Calculate()
@@ -287,6 +397,7 @@ namespace TaxfreeCommutingCostCalculationTool
       }
     }
 
+    private string[] _明細項目リスト = { "非課税通勤費", "課税通勤費", "現物非課税通勤費", "現物課税通勤費" }; //読み込むシート名
     private string _sheetTitle = "非課税となる通勤手当の計算結果";
     private string _差額合計HeaderStr = "非課税となる通勤手当の差額（合計）";
     private string _支給済み非課税通勤費Str = "支給済みの非課税通勤費";
