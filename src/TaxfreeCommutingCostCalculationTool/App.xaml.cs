@@ -24,8 +24,8 @@ namespace TaxfreeCommutingCostCalculationTool
         return;
       }
 
-      var MainWindow = new MainWindow();
-      MainWindow.Show();
+      var mainWindow = new MainWindow();
+      mainWindow.Show();
     }
   }
 }

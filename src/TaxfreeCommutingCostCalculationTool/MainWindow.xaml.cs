@@ -162,7 +162,7 @@ namespace TaxfreeCommutingCostCalculationTool
       return;
     }
 
-    private void IntputFileSettingButton_Click(object sender, RoutedEventArgs e)
+    private void InputFileSettingButton_Click(object sender, RoutedEventArgs e)
     {
       var dialog = new OpenFileDialog();
       dialog.Filter = "Excelファイル(*.xls;*xlsx)|*.xls;*.xlsx";
