@@ -32,15 +32,15 @@ namespace TaxfreeCommutingCostCalculationTool
       for (int i = 0; i < gendogakuNum; ++i)
       {
         long amari = hikazeiTsukinTeate % kaiseimaeGendogaku[i];
-        long taikai = hikazeiTsukinTeate / kaiseimaeGendogaku[i];
+        long bairitsu = hikazeiTsukinTeate / kaiseimaeGendogaku[i];
 
         //割り切れたらその倍率で計算
         if (amari == 0)
         {
-          if (taikai == 1 || taikai == 3 || taikai == 6)
+          if (bairitsu == 1 || bairitsu == 3 || bairitsu == 6)
           {
             long newCost = hikazeiTsukinTeate + kazeiTsukinTeate;
-            long newHikazei = kaiseigoGendogaku[i] * taikai;
+            long newHikazei = kaiseigoGendogaku[i] * bairitsu;
             if (newHikazei > newCost)
               newHikazei = newCost;
 

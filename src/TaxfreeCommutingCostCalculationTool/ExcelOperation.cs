@@ -159,7 +159,7 @@ namespace TaxfreeCommutingCostCalculationTool
             case 2: 支給単位データ[支給単位番号].現物非課税通勤費 = 金額; break;
             case 3: 支給単位データ[支給単位番号].現物課税通勤費 = 金額; break;
           }
-          支給単位データ[支給単位番号].bDataExit = true;
+          支給単位データ[支給単位番号].bDataExist = true;
         }
       }
     }
@@ -379,9 +379,9 @@ namespace TaxfreeCommutingCostCalculationTool
       {
         支給単位情報 支給単位データ1つ分 = 従業員情報1名分.支給単位データ[支給単位番号];
 
-        cellValueList.Add(new CellValue(4 + 支給単位番号, offsetY, 支給単位データ1つ分.bDataExit, 支給単位データ1つ分.非課税通勤費合計.ToString()));
-        cellValueList.Add(new CellValue(4 + 支給単位番号, 1 + offsetY, 支給単位データ1つ分.bDataExit, 支給単位データ1つ分.改正後の非課税通勤費.ToString()));
-        cellValueList.Add(new CellValue(4 + 支給単位番号, 2 + offsetY, 支給単位データ1つ分.bDataExit, 支給単位データ1つ分.差額.ToString()));
+        cellValueList.Add(new CellValue(4 + 支給単位番号, offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.非課税通勤費合計.ToString()));
+        cellValueList.Add(new CellValue(4 + 支給単位番号, 1 + offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.改正後の非課税通勤費.ToString()));
+        cellValueList.Add(new CellValue(4 + 支給単位番号, 2 + offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.差額.ToString()));
       }
 
       //最後に差額合計
@@ -459,7 +459,7 @@ namespace TaxfreeCommutingCostCalculationTool
     /// </summary>
     private struct 支給単位情報
     {
-      public bool bDataExit;
+      public bool bDataExist;
       public long 現物非課税通勤費;
       public long 非課税通勤費;
       public long 現物課税通勤費;
