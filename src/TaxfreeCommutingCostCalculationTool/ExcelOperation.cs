@@ -341,7 +341,7 @@ namespace TaxfreeCommutingCostCalculationTool
       }
 
       //スクロールしてもヘッダー部分は表示されるようにする
-      worksheet.get_Range("D" + 4
+      worksheet.get_Range("D" + this._ヘッダ行数
        , Type.Missing).Select();
 
       this.m_ExcelApp.ActiveWindow.FreezePanes = true;
@@ -379,9 +379,9 @@ namespace TaxfreeCommutingCostCalculationTool
       {
         支給単位情報 支給単位データ1つ分 = 従業員情報1名分.支給単位データ[支給単位番号];
 
-        cellValueList.Add(new CellValue(4 + 支給単位番号, offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.非課税通勤費合計.ToString()));
-        cellValueList.Add(new CellValue(4 + 支給単位番号, 1 + offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.改正後の非課税通勤費.ToString()));
-        cellValueList.Add(new CellValue(4 + 支給単位番号, 2 + offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.差額.ToString()));
+        cellValueList.Add(new CellValue(this._金額表示開始列 + 支給単位番号, offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.非課税通勤費合計.ToString()));
+        cellValueList.Add(new CellValue(this._金額表示開始列 + 支給単位番号, 1 + offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.改正後の非課税通勤費.ToString()));
+        cellValueList.Add(new CellValue(this._金額表示開始列 + 支給単位番号, 2 + offsetY, 支給単位データ1つ分.bDataExist, 支給単位データ1つ分.差額.ToString()));
       }
 
       //最後に差額合計
