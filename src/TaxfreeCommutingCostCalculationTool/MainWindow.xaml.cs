@@ -135,9 +135,7 @@ namespace TaxfreeCommutingCostCalculationTool
         }
       }
 
-      ErrorInfo errorInfo = new ErrorInfo();
-
-      errorInfo = this.m_ExcelOperation.Read(this.InputFilePath.Text);
+      ErrorInfo errorInfo = this.m_ExcelOperation.Read(this.InputFilePath.Text);
       if (errorInfo.errorTypeVal != ErrorInfo.errorType.SUCCESS)
       {
         ShowMsg(errorInfo);
